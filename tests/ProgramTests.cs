@@ -41,18 +41,24 @@ namespace FilePatcher.Tests
             return BitConverter.GetBytes(sum);
         }
 
+        // Patches a temp file holding data and returns the file's bytes afterwards.
+        static byte[] Patch(string option, byte[] data)
+        {
+            string path = TempPath();
+            File.WriteAllBytes(path, data);
+            Assert.Contains("done.", Run(option, path));
+            byte[] patched = File.ReadAllBytes(path);
+            File.Delete(path);
+            return patched;
+        }
+
         [Fact]
         public void LargeFileGetsSumOfAllChunksOverStaleField()
         {
             byte[] data = new byte[0x1100000 + 123];
             data.AsSpan().Fill(0xff);
-            string path = TempPath();
-            File.WriteAllBytes(path, data);
 
-            Assert.Contains("done.", Run("-acern311checksum", path));
-
-            byte[] patched = File.ReadAllBytes(path);
-            File.Delete(path);
+            byte[] patched = Patch("-acern311checksum", data);
             Assert.Equal(data.Length, patched.Length);
             Assert.Equal(Expected(data), patched[0x100..0x104]);
         }
@@ -61,13 +67,8 @@ namespace FilePatcher.Tests
         public void ShortFileIsExtendedToHoldChecksum()
         {
             byte[] data = { 1, 2, 3, 250 };
-            string path = TempPath();
-            File.WriteAllBytes(path, data);
 
-            Assert.Contains("done.", Run("-ACERN311CHECKSUM", path));
-
-            byte[] patched = File.ReadAllBytes(path);
-            File.Delete(path);
+            byte[] patched = Patch("-ACERN311CHECKSUM", data);
             Assert.Equal(0x104, patched.Length);
             Assert.Equal(Expected(data), patched[0x100..0x104]);
         }
