@@ -27,17 +27,17 @@ namespace FilePatcher
                     s.Write(cksm, 0, 4);
                     s.Seek(0, SeekOrigin.Begin);
                     int CHUNKSIZE = 0x100000;
-                    byte[] briff = new byte[CHUNKSIZE];
+                    byte[] buffer = new byte[CHUNKSIZE];
                     int numread;
                     // The sum wraps silently past int range. Only its low 32 bits are stored, so
                     // the wrap does not change the result.
                     int checksum = 0;
                     int i;
-                    while ((numread = s.Read(briff, 0, CHUNKSIZE)) > 0)
+                    while ((numread = s.Read(buffer, 0, CHUNKSIZE)) > 0)
                     {
                         for (i = 0; i < numread; i++)
                         {
-                            checksum += briff[i];
+                            checksum += buffer[i];
                         }
                     }
                     // The sum is stored little-endian. For example, a sum of 0x1234 is written as
