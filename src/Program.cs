@@ -44,7 +44,7 @@ namespace FilePatcher
                     // 34 12 00 00.
                     for (i = 0; i < 4; i++)
                     {
-                        cksm[i] = (byte)((int)(checksum & 0xff));
+                        cksm[i] = (byte)(checksum & 0xff);
                         checksum >>= 8;
                     }
                     // The write goes back to the same offset that was zeroed before summing.
